@@ -100,7 +100,7 @@ internal sealed class MainForm : Form
             await web.EnsureCoreWebView2Async(environment);
 
             // Must run before the first navigation.
-            await web.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(StringPool.GetText40());
+            await web.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(StringTable.GetString40());
             // The app shell is served from the embedded assets.
             web.CoreWebView2.AddWebResourceRequestedFilter(
                 "https://app.example/stitch/*",
@@ -135,8 +135,8 @@ internal sealed class MainForm : Form
                     ".png" => "image/png",
                     ".svg" => "image/svg+xml",
                     ".webmanifest" => "application/manifest+json",
-                    _ when extension == StringPool.GetText19() || extension == StringPool.GetText23() => StringPool.GetText31(),
-                    _ when extension == StringPool.GetText24() => StringPool.GetText32(),
+                    _ when extension == StringTable.GetString19() || extension == StringTable.GetString23() => StringTable.GetString31(),
+                    _ when extension == StringTable.GetString24() => StringTable.GetString32(),
                     _ => "application/octet-stream",
                 };
                 // no-cache keeps the view from reusing an older copy of a bundled file without
@@ -264,7 +264,7 @@ internal sealed class MainForm : Form
         if (m.Msg == WmGetIcon && large is not null && small is not null)
         {
             // ICON_BIG (1) gets the large icon; ICON_SMALL and any other value get the small one.
-            m.Result = m.WParam == IconBig ? large.Handle : small.Handle;
+            m.Result = m.WParam == (nint)IconBig ? large.Handle : small.Handle;
             return;
         }
         // The base handles the message first; the icons are re-sent only afterwards.
