@@ -308,6 +308,7 @@ internal sealed class MainForm : Form
 
         // On failure the label is brought in front of the view with the error status.
         fallback.Text = "Could not reach Stitch.\r\n" + args.WebErrorStatus;
+        fallback.Visible = true;
         fallback.BringToFront();
     }
 
