@@ -203,6 +203,7 @@ public sealed class MainFormTests : IDisposable
 
         Assert.StartsWith("Stitch could not start.\r\n" + message + "\r\n\r\n", failure.Text);
         Assert.Contains("reinstalling Stitch", failure.Text);
+        Assert.Equal(0, failing.Controls.GetChildIndex(failure));
     }
 
     [Fact]

@@ -212,6 +212,7 @@ internal sealed class MainForm : Form
         {
             fallback.Text = "Stitch could not start.\r\n" + error.Message +
                 "\r\n\r\nIf WebView2 or the VC++ runtime is missing, reinstalling Stitch (the bundle's bootstrapper provisions both) fixes this.";
+            fallback.BringToFront();
         }
     }
 
