@@ -123,9 +123,9 @@ internal sealed class MainForm : Form
                 // A file name is appended after a fixed prefix, so "app.js" looks up
                 // "stitch-desktop.assets.app.js".
                 var resourceName = "stitch-desktop.assets." + path;
-                var manifest = typeof(MainForm).Assembly.GetManifestResourceStream(resourceName);
+                var asset = typeof(MainForm).Assembly.GetManifestResourceStream(resourceName);
                 // No matching asset means the request is left to the network.
-                if (manifest is null) return;
+                if (asset is null) return;
                 var extension = Path.GetExtension(path).ToLowerInvariant();
                 var mime = extension switch
                 {
@@ -142,7 +142,7 @@ internal sealed class MainForm : Form
                 // no-cache keeps the view from reusing an older copy of a bundled file without
                 // checking again.
                 args.Response = environment.CreateWebResourceResponse(
-                    manifest, 200, "OK",
+                    asset, 200, "OK",
                     "Content-Type: " + mime + "\r\nCache-Control: no-cache");
             };
             // Menus stay enabled only so editable fields can show the trimmed cut, copy and paste
