@@ -91,10 +91,9 @@ internal sealed class MainForm : Form
             // Dedicated data folder keeps this isolated from any other
             // WebView2 app; the login session lives in it.
             Directory.CreateDirectory(userDataFolder);
-            var options = new CoreWebView2EnvironmentOptions();
             var environment = await CoreWebView2Environment.CreateAsync(
                 userDataFolder: Path.Combine(userDataFolder, "CoreWebView2"),
-                options: options);
+                options: new CoreWebView2EnvironmentOptions());
             // CoreWebView2 stays null until this completes, so every setup step below must follow
             // it.
             await web.EnsureCoreWebView2Async(environment);
